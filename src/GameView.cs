@@ -211,10 +211,10 @@ public class GameView : MonoBehaviour {
 		}
 		// Tell the story which choice was selected
 		story.ChooseChoiceIndex(choiceIndex);
+		// Hidden before the story goes on, so that the choices the branch offers stay shown.
+		HideChoices();
 		// Aaand loop
 		StartCoroutine(OnAdvanceStory());
-		// Hidden after the coroutine has started; the coroutine's synchronous part runs first.
-		HideChoices();
 	}
 
 	//SCRIPTED FUNCTIONS

@@ -99,11 +99,14 @@ public class MusicManager : AudioManager
 		// If there was a song playing before and music was turned on, start the same track again.
 		else if (isOn && currentlyPlaying == string.Empty && lastTrack != string.Empty)
 		{
-			// Layers are restarted too, since currentPlayingLayers is kept while the music is off.
+			// Layers are restarted too, since currentPlayingLayers is kept while the music is off;
+			// the list is emptied first, as FadeInLayer skips the names it holds.
 			StartTrack(lastTrack);
-			for(int i = 0; i < currentPlayingLayers.Count; i++)
+			var layers = new List<string>(currentPlayingLayers);
+			currentPlayingLayers.Clear();
+			for(int i = 0; i < layers.Count; i++)
 			{
-				FadeInLayer( currentPlayingLayers[i], -1);
+				FadeInLayer( layers[i], -1);
 			}
 		}
 	}
@@ -359,7 +362,7 @@ public class MusicManager : AudioManager
 	{
 		for (var i = currentPlayingLayers.Count - 1; i >= 0; i--)
 		{
-			FadeOutLayer(currentPlayingLayers[i]);
+			FadeOutLayer(currentPlayingLayers[i], duration);
 		}
 	}
 

@@ -75,7 +75,7 @@ namespace UnityEngine {
 
 	public class GameObject : Object {
 		private bool active = true;
-		private List<Component> components = new List<Component>();
+		internal List<Component> components = new List<Component>();
 
 		public GameObject (string name) {
 			this.name = name;
@@ -129,6 +129,10 @@ namespace UnityEngine {
 
 		public T GetComponent<T> () {
 			return gameObject.GetComponent<T>();
+		}
+
+		public T[] GetComponents<T> () {
+			return gameObject.components.OfType<T>().ToArray();
 		}
 	}
 
