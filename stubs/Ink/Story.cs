@@ -169,7 +169,7 @@ namespace Ink.Runtime {
 				} else if (command != null) {
 					Execute(command);
 				} else if (element.ValueKind == JsonValueKind.Number) {
-					stack.Add(element.TryGetInt32(out var number) ? number : element.GetDouble());
+					stack.Add(element.TryGetInt32(out var number) ? (object) number : element.GetDouble());
 				} else if (element.ValueKind == JsonValueKind.True || element.ValueKind == JsonValueKind.False) {
 					stack.Add(element.GetBoolean() ? 1 : 0);
 				} else {
