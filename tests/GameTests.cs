@@ -11,12 +11,12 @@ public class GameTests {
 	GameScene scene;
 
 	public GameTests () {
+		Engine.Reset();
 		scene = Begin();
 	}
 
 	// A new scene, up to the menu; no handler of an earlier scene waits on a fade.
 	static GameScene Begin () {
-		Engine.Reset();
 		typeof(ScreenFader).GetField("OnFadeDone", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		var scene = GameScene.Build();
 		scene.Play(null);
@@ -29,8 +29,37 @@ public class GameTests {
 		}
 	}
 
+	// Taps, or picks the first choice, until the menu shows again; gives all that showed.
+	string PlayToMenu () {
+		var shown = string.Empty;
+		for (int act = 0; act < 50 && !shown.Contains("[ MENU ]"); act++) {
+			shown += scene.Play(scene.view.choiceButtons[0].gameObject.activeSelf ? "1" : string.Empty);
+		}
+		return shown;
+	}
+
+	static void AssertInOrder (string shown, params string[] parts) {
+		var at = 0;
+		foreach (var part in parts) {
+			at = shown.IndexOf(part, at);
+			Assert.True(at >= 0, part + " missing or out of order in:\n" + shown);
+		}
+	}
+
 	AudioSource[] Speakers () {
 		return scene.music.GetComponents<AudioSource>();
+	}
+
+	// Five games: the random season's picks differ from game to game.
+	[Fact]
+	public void PlaysEverySeasonFromTheMenuBackToTheMenu () {
+		for (int game = 0; game < 5; game++) {
+			var shown = PlayToMenu();
+			AssertInOrder(shown, "=== Puppy ===", "background: kitchen_clean  character: -  dog: puppy", "A box opens", "music: kitchen_clean",
+				"1) Lick his hand", "sound: lick", "Good dog.", "Mike takes you to the park.", "music: park", "=== Grown Dog ===", "[ MENU ]", "music: none");
+			Assert.DoesNotContain("jogger", shown);
+			Assert.Equal(2, new[] { "A tree stands", "Plates pile up", "not come home" }.Count(shown.Contains));
+		}
 	}
 
 	[Fact]
