@@ -1,6 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using Sharklib.ScriptableObjectDatabase;
 using UnityEngine;
+using UnityEngine.Audio;
 using Xunit;
 
 // The engine and the game keep static state.
@@ -95,5 +99,126 @@ public class GameTests {
 		Run(1);
 		Assert.Equal(new[] { "park", "xmas_inter" }, Speakers().Where(speaker => speaker.isPlaying).Select(speaker => speaker.clip.name));
 		Assert.True(MusicManager.IsLayerPlaying("xmas_inter"));
+	}
+
+	[Fact]
+	public void StartLoadsTheClipsShowsTheMenuAndSwitchesTheMusicOnSilent () {
+		Engine.Reset();
+		PlayerPrefs.SetFloat("MusicVolume", 0);
+		scene = Begin();
+		Assert.Equal(18, AudioProvider.dict.Count);
+		Assert.True(scene.controller.menuCanvas.activeSelf);
+		Assert.Equal(0, scene.music.GetVolume());
+		Assert.True(scene.music.IsOn());
+		Assert.False(MusicManager.IsCurrentlyPlaying());
+	}
+
+	[Fact]
+	public void StartTapsAndPicksAreIgnoredWhileAFadeRuns () {
+		ScreenFader.FadeOutMain(1, 1);
+		scene.controller.StartGame();
+		Run(4);
+		Assert.True(scene.controller.menuCanvas.activeSelf);
+		scene.Play(string.Empty);
+		ScreenFader.FadeOutMain(1, 1);
+		scene.clicker.OnPointerDown(null);
+		Assert.Contains("A box opens", scene.Play(null));
+		scene.Play(string.Empty);
+		ScreenFader.FadeOutMain(1, 1);
+		scene.view.choiceButtons[0].PickChoice();
+		Assert.Contains("1) Lick his hand", scene.Play(null));
+	}
+
+	[Fact]
+	public void TestFuncRunsWhereTheStoryCallsIt () {
+		var log = new StringWriter();
+		var console = Console.Error;
+		Console.SetError(log);
+		scene.Play(string.Empty);
+		Assert.DoesNotContain("TestFunc triggered.", log.ToString());
+		scene.Play(string.Empty);
+		Console.SetError(console);
+		Assert.Contains("TestFunc triggered.", log.ToString());
+	}
+
+	[Fact]
+	public void AggroCarriesIntoTheNextStory () {
+		scene.Play(string.Empty);
+		scene.Play(string.Empty);
+		scene.Play("1");
+		scene.Play("2");
+		Assert.Contains("A jogger steps away", scene.Play(string.Empty) + scene.Play(string.Empty));
+	}
+
+	[Fact]
+	public void AnEpilogueFollowsItsStoryAndAnUnknownNameFallsBackToFled () {
+		// The abandoned ending here sets a name that is none of the five.
+		scene.controller.epilogueEscapeAbandoned = new TextAsset { text = """{"inkVersion":21,"root":[["^Left behind.","\n","ev","str","^bogus","/str","/ev",{"VAR=":"epilogue"},"done",null],null]}""" };
+		scene.Play(string.Empty);
+		scene.Play(string.Empty);
+		var shown = scene.Play("2") + scene.Play(string.Empty) + scene.Play(string.Empty) + scene.Play(string.Empty);
+		AssertInOrder(shown, "Mike puts you back in the box.", "Left behind.", "You are free.", "[ MENU ]");
+	}
+
+	[Fact]
+	public void ATrackFadesInAndAChangeWaitsForTheOldTracksFadeOut () {
+		var track = Speakers()[0];
+		MusicManager.PlayMusic("park");
+		Run(0.2f);
+		Assert.InRange(track.volume, 0.1f, 0.9f);
+		Run(1);
+		Assert.Equal(1, track.volume);
+		MusicManager.PlayMusic("kitchen_clean");
+		MusicManager.PlayMusic("unknown");
+		Run(0.2f);
+		Assert.Equal("park", track.clip.name);
+		Run(1);
+		Assert.Equal("kitchen_clean", track.clip.name);
+		Assert.True(track.isPlaying);
+	}
+
+	[Fact]
+	public void VolumeGoesToPrefsAndToTheMixerInDecibelsAndZeroSwitchesOff () {
+		var mixer = scene.music.masterMixer = new AudioMixer();
+		float decibels;
+		scene.music.SetVolume(0.5f);
+		mixer.GetFloat("MusicVolume", out decibels);
+		Assert.Equal(-6.02f, decibels, 2);
+		scene.music.SetVolume(0);
+		mixer.GetFloat("MusicVolume", out decibels);
+		Assert.Equal(-80, decibels);
+		Assert.False(scene.music.IsOn());
+		Assert.Equal(0, PlayerPrefs.GetFloat("MusicVolume", 1));
+		scene.music.SetVolume(1);
+		Assert.True(scene.music.IsOn());
+	}
+
+	[Fact]
+	public void AFadeReachesItsTargetOverItsDurationAndTellsOnce () {
+		var done = 0;
+		ScreenFader.OnFadeDone += () => done++;
+		ScreenFader.FadeOutMain(1, 1);
+		Run(0.9f);
+		Assert.True(ScreenFader.isFading);
+		Assert.InRange(GUI.color.a, 0.8f, 0.95f);
+		Run(0.5f);
+		Assert.False(ScreenFader.isFading);
+		Run(1);
+		Assert.Equal(1, done);
+		Assert.Equal(1, GUI.color.a);
+	}
+
+	[Fact]
+	public void LookUpsGiveWhatIsNamedOrNull () {
+		Assert.Equal("bark", AudioProvider.GetClip("bark").name);
+		Assert.Null(AudioProvider.GetClip("unknown"));
+		Assert.Equal("mike", SpriteProvider.GetSprite("mike").name);
+		Assert.Null(SpriteProvider.GetSprite("unknown"));
+		var seasons = DatabaseFactory.Instance.GetForGame<SeasonDatabase>(string.Empty);
+		Assert.Equal("Grown Dog", seasons.GetDataByIndex(1).name);
+		Assert.Null(seasons.GetDataByIndex(2));
+		Assert.Same(scene.music, SbManagerProvider.Get<MusicManager>());
+		Engine.Reset();
+		Assert.Null(SbManagerProvider.Get<MusicManager>());
 	}
 }
