@@ -74,8 +74,7 @@ public class GameScene {
 	/// </summary>
 	public string Play (string act) {
 		int choice;
-		if (act == null) {
-		} else if (controller.menuCanvas.activeSelf) {
+		if (act != null && controller.menuCanvas.activeSelf) {
 			controller.StartGame();
 		} else if (act == string.Empty) {
 			clicker.OnPointerDown(null);
@@ -91,10 +90,10 @@ public class GameScene {
 				shown.AppendLine("=== " + view.seasonTitleText.text + " ===");
 			}
 		} while ((ScreenFader.isFading || view.seasonTitle.activeSelf) && seconds < 30);
-		return shown + Screen();
+		return shown + Describe();
 	}
 
-	string Screen () {
+	string Describe () {
 		var shown = new StringBuilder();
 		if (controller.menuCanvas.activeSelf) {
 			shown.AppendLine("[ MENU ]  Enter: Start  q: Quit");
