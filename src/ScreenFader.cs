@@ -120,6 +120,7 @@ public class ScreenFader : MonoBehaviour {
 		
 		fadeTexture=new Texture2D(1,1);
 		fadeTexture.SetPixel(0,0,Color.white);
+		fadeTexture.Apply();
 		fadeTexture.filterMode = FilterMode.Point;
 		
 		currentAlpha = startAlpha;
@@ -130,6 +131,10 @@ public class ScreenFader : MonoBehaviour {
 	}
 	
 	public void OnGUI(){
+		// OnGUI runs once for each GUI event; the alpha moves and is drawn on the repaint alone, once a frame.
+		if (Event.current.type != EventType.Repaint) {
+			return;
+		}
 		//Lerp Alpha
 		if((fadeDirection==-1 && currentAlpha>targetAlpha) || (fadeDirection==1 && currentAlpha<targetAlpha)){
 			// Linear step per frame: with a difference of 1 and a duration of 2, a 0.02-second

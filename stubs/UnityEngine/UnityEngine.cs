@@ -41,9 +41,13 @@ namespace UnityEngine {
 				invokes.Remove(i);
 				Send(i.owner, i.method);
 			}
-			foreach (var c in components.ToArray()) {
-				if (c is MonoBehaviour && c.gameObject.activeSelf) {
-					Send(c, "OnGUI");
+			// Unity sends OnGUI once for each GUI event of a frame: a layout, then a repaint.
+			foreach (var type in new[] { EventType.Layout, EventType.Repaint }) {
+				Event.current = new Event { type = type };
+				foreach (var c in components.ToArray()) {
+					if (c is MonoBehaviour && c.gameObject.activeSelf) {
+						Send(c, "OnGUI");
+					}
 				}
 			}
 		}
@@ -177,6 +181,10 @@ namespace UnityEngine {
 
 		public void SetPixel (int x, int y, Color color) {
 		}
+
+		// Nothing to upload: there is no renderer.
+		public void Apply () {
+		}
 	}
 
 	public struct Color {
@@ -187,6 +195,13 @@ namespace UnityEngine {
 	public struct Rect {
 		public Rect (float x, float y, float width, float height) {
 		}
+	}
+
+	public enum EventType { Layout, Repaint }
+
+	public class Event {
+		public static Event current;
+		public EventType type;
 	}
 
 	public static class GUI {
