@@ -40,6 +40,9 @@ public class MusicManager : AudioManager
 	// A list of music clips that have been added as layers.
 	private List<string> currentPlayingLayers = new List<string>();
 
+	// The fade of the main speaker, if one runs.
+	private Coroutine trackFade;
+
 	/// <summary>
 	/// Gets an instance of the MusicManager.
 	/// </summary>
@@ -230,8 +233,12 @@ public class MusicManager : AudioManager
             return;
         }
 
-		// Cancels every fade, layer fades included, so the new change alone drives the volumes.
-		StopAllCoroutines();
+		// Cancels the main track's fade-in; a fade-out under way goes on and then starts the new
+		// track, and layer fades go on.
+		if (currentlyPlaying != string.Empty && trackFade != null)
+		{
+			StopCoroutine(trackFade);
+		}
 		
         if (audioSourceMusic.isPlaying)
         {
@@ -255,7 +262,10 @@ public class MusicManager : AudioManager
 
 		// Read before the fade so the layers fade out over the same time as the track.
 		var trackFadeOutTime = GetMusic(currentlyPlaying).fadeOutTime;
-		StopAllCoroutines();
+		if (trackFade != null)
+		{
+			StopCoroutine(trackFade);
+		}
 		FadeOutTrack(currentlyPlaying);
 
 		FadeOutAllLayers(trackFadeOutTime);
@@ -275,7 +285,7 @@ public class MusicManager : AudioManager
 		lastTrack = currentlyPlaying;
         currentlyPlaying = trackName;
 
-		StartCoroutine(DoFadeInSpeaker(trackName, track, audioSourceMusic, duration));
+		trackFade = StartCoroutine(DoFadeInSpeaker(trackName, track, audioSourceMusic, duration));
 	}
 
 	// Fades in a layer of music if possible.
@@ -354,7 +364,7 @@ public class MusicManager : AudioManager
 		lastTrack = currentlyPlaying;
         currentlyPlaying = string.Empty;
 
-		StartCoroutine(DoFadeOutSpeaker(trackName, track, audioSourceMusic, duration));
+		trackFade = StartCoroutine(DoFadeOutSpeaker(trackName, track, audioSourceMusic, duration));
     }
 
 	// Fades out all the layers that are currently playing.

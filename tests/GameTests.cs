@@ -82,7 +82,9 @@ public class GameTests {
 		scene.music.musicClips.First(combo => combo.name == "xmas_inter").fadeOutTime = 5;
 		MusicManager.PlayMusic("park");
 		MusicManager.AddLayer("xmas_inter");
+		MusicManager.AddLayer("kitchen_clean");
 		Run(1);
+		MusicManager.RemoveLayer("kitchen_clean");
 		MusicManager.StopMusic();
 		Run(0.7f);
 		Assert.DoesNotContain(Speakers(), speaker => speaker.isPlaying);
@@ -175,6 +177,15 @@ public class GameTests {
 		Run(1);
 		Assert.Equal("kitchen_clean", track.clip.name);
 		Assert.True(track.isPlaying);
+		// A removed layer's fade and a change under way go on when another change comes.
+		MusicManager.AddLayer("xmas_inter");
+		Run(1);
+		MusicManager.RemoveLayer("xmas_inter");
+		MusicManager.PlayMusic("park");
+		Run(0.2f);
+		MusicManager.PlayMusic("kitchen_dirty");
+		Run(1.2f);
+		Assert.Equal(new[] { "kitchen_dirty" }, Speakers().Where(speaker => speaker.isPlaying).Select(speaker => speaker.clip.name));
 	}
 
 	[Fact]

@@ -144,10 +144,15 @@ namespace UnityEngine {
 		internal bool awake;
 
 		// Runs the body to its first yield at once; Engine.Frame resumes it once a frame.
-		public void StartCoroutine (IEnumerator routine) {
+		public Coroutine StartCoroutine (IEnumerator routine) {
 			if (routine.MoveNext()) {
 				Engine.routines.Add((this, routine));
 			}
+			return new Coroutine { routine = routine };
+		}
+
+		public void StopCoroutine (Coroutine routine) {
+			Engine.routines.RemoveAll(r => r.owner == this && r.routine == routine.routine);
 		}
 
 		public void StopAllCoroutines () {
@@ -157,6 +162,10 @@ namespace UnityEngine {
 		public void Invoke (string methodName, float time) {
 			Engine.invokes.Add((this, methodName, Engine.now + time));
 		}
+	}
+
+	public class Coroutine {
+		internal IEnumerator routine;
 	}
 
 	public class ScriptableObject : Object {
