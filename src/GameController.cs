@@ -42,12 +42,12 @@ public class GameController : MonoBehaviour {
 			ScreenFader.FadeOutMain();
 			// Subscribed after the fade starts; the handler unsubscribes itself so it runs only
 			// once.
-			ScreenFader.OnFadeDone += StarGamePostFade;
+			ScreenFader.OnFadeDone += StartGamePostFade;
 		}
 	}
 
-	void StarGamePostFade () {
-		ScreenFader.OnFadeDone -= StarGamePostFade;
+	void StartGamePostFade () {
+		ScreenFader.OnFadeDone -= StartGamePostFade;
 		menuCanvas.gameObject.SetActive(false);
 
 		currentStory = null;
