@@ -16,16 +16,16 @@ public class AudioProvider : MonoBehaviour {
         }
 		// Two clips with the same name in Audio would make the Add below throw and leave init
 		// false.
-		AudioClip[] au = Resources.LoadAll<AudioClip>("Audio/");
+		AudioClip[] clips = Resources.LoadAll<AudioClip>("Audio/");
 
-		dict = new Dictionary<string, AudioClip>(au.Length);
+		dict = new Dictionary<string, AudioClip>(clips.Length);
 
-		for (int i = 0; i < au.Length; i++) {
-			dict.Add(au[i].name,au[i]);
+		for (int i = 0; i < clips.Length; i++) {
+			dict.Add(clips[i].name,clips[i]);
         }
 
 		init = true;
-		Debug.Log("Audio Loaded " + au.Length + " - " + dict.Count);
+		Debug.Log("Audio Loaded " + clips.Length + " - " + dict.Count);
     }
 
 	/// <summary>
@@ -35,9 +35,9 @@ public class AudioProvider : MonoBehaviour {
 		if (!init) {
 			Init();
 		}
-		AudioClip sprite;
-		dict.TryGetValue(name, out sprite);
-		return sprite;
+		AudioClip clip;
+		dict.TryGetValue(name, out clip);
+		return clip;
     }
 
 	/// <summary>
@@ -52,9 +52,9 @@ public class AudioProvider : MonoBehaviour {
 		if (audioName == null) {
 			return null;
 		}
-		AudioClip sprite;
-		dict.TryGetValue(audioName, out sprite);
-		return sprite;
+		AudioClip clip;
+		dict.TryGetValue(audioName, out clip);
+		return clip;
 	}
 
 	/// <summary>
