@@ -75,33 +75,27 @@ public class ScreenFader : MonoBehaviour {
 
 	//STATIC!
 	public static void FadeInMain (float duration, float to) {
-		ScreenFader fader = GetInstance();
-		fader.FadeIn(duration, to);
+		GetInstance().FadeIn(duration, to);
     }
 
 	public static void FadeInMain () {
-		ScreenFader fader = GetInstance();
-		fader.FadeIn();
+		GetInstance().FadeIn();
     }
 
 	public static void FadeInMain (float duration) {
-		ScreenFader fader = GetInstance();
-		fader.FadeIn(duration);
+		GetInstance().FadeIn(duration);
     }
 
 	public static void FadeOutMain (float duration, float to) {
-		ScreenFader fader = GetInstance();
-		fader.FadeOut(duration, to);
+		GetInstance().FadeOut(duration, to);
     }
 
 	public static void FadeOutMain () {
-		ScreenFader fader = GetInstance();
-		fader.FadeOut();
+		GetInstance().FadeOut();
     }
 
 	public static void FadeOutMain (float duration) {
-		ScreenFader fader = GetInstance();
-		fader.FadeOut(duration);
+		GetInstance().FadeOut(duration);
     }
 
 	/// <summary>
