@@ -437,13 +437,13 @@ public class MusicManager : AudioManager
 	}
 
 	// Gets the track with given name if it exists.
-	private MusicCombo GetMusic(string trackname)
+	private MusicCombo GetMusic(string trackName)
 	{
-		MusicCombo sound;
+		MusicCombo track;
 		
-		if (music.TryGetValue(trackname, out sound))
+		if (music.TryGetValue(trackName, out track))
 		{
-		    return sound;
+		    return track;
 		}
 
 		return null;

@@ -103,13 +103,13 @@ public class ScreenFader : MonoBehaviour {
 	/// </summary>
 	public static ScreenFader GetInstance () {
 		if (Instance == null) {
-			Debug.LogError("No FadeInOut initialized.");
+			Debug.LogError("No ScreenFader initialized.");
         }
 		return Instance;
     }
 	
 	public void Awake () {
-		Debug.Log("Starting FadeInOut");
+		Debug.Log("Starting ScreenFader");
 		Instance = this;
 		
 		fadeTexture=new Texture2D(1,1);
